@@ -26,5 +26,10 @@ internal static class Program
         => AppBuilder.Configure(() => new App(isFirstRun))
             .UsePlatformDetect()
             .WithInterFont()
-            .LogToTrace(LogEventLevel.Warning);
+            .LogToTrace(LogEventLevel.Warning)
+            .With(new X11PlatformOptions
+            {
+                EnableMultiTouch = false,
+                EnableIme = false,
+            });
 }

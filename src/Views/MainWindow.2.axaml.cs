@@ -18,7 +18,6 @@ using System.Threading.Tasks;
 using System.Threading.Channels;
 using Velopack;
 using ShowerManagerv3.ViewModels;
-using ShowerManagerv3.Converters;
 using ShowerManagerv3.Services.Messaging;
 using Window = Avalonia.Controls.Window;
 using System.Threading;
@@ -42,7 +41,7 @@ namespace ShowerManagerv3.Views
         private readonly Channel<string> _soundQueue;
         private WaveOutEvent? _currentOutputDevice;
         private readonly object _soundLock = new();
-        private readonly WaveOutEvent outputDevice;
+        private WaveOutEvent outputDevice;
 
         // Warning toast
         private Task? _warningToastWorkerTask;
@@ -73,9 +72,12 @@ namespace ShowerManagerv3.Views
             // Attached for both tunnel and bubble phases. With handledEventsToo false, a release
             // already marked handled before reaching the slider is not delivered.
             VolumeSlider.AddHandler(PointerReleasedEvent, VolumeSlider_OnPointerReleased, Avalonia.Interactivity.RoutingStrategies.Bubble | Avalonia.Interactivity.RoutingStrategies.Tunnel, false);
+            InitializeSettingsBox();
+            InitSound();
+            DragAndDrop = new DragAndDrop(DropZones);
             DataContextChanged += (_, _) =>
             {
-                _vm = DataContext as MainWindowViewModel;
+                MyViewModel = DataContext as MainWindowViewModel;
                 // Initial default volume; VM will overwrite with persisted value on load.
                 try
                 {
@@ -100,6 +102,14 @@ namespace ShowerManagerv3.Views
                 // handling finishes.
                 Dispatcher.UIThread.Post(() => CustomThemesItemsControl?.SetValue(Visual.IsVisibleProperty, true));
             };
+
+            Opened += async (_, e) =>
+            {
+                LoadPodContent();
+                await LoadSettingsOnWindowOpened();
+                await MainWindow_Opened(this, e);
+            };
+            SizeChanged += (_, _) => ResizePods();
 
             // Closing
             Closing += MainWindow_OnClosing;
@@ -208,6 +218,8 @@ namespace ShowerManagerv3.Views
         {
             var s = _vm?._settings.Current;
             if (s is null) return;
+            // Writes the pods' orders beside the user settings, then saves both.
+            await LoadSettingsOnWindowOpened();
         }
 
         private static bool IsRunningFromRider()

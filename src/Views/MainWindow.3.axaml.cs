@@ -8,7 +8,6 @@ using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Rendering;
 using Avalonia.Threading;
 using NAudio.Wave;
-using ShowerManagerv3.Models;
 using ShowerManagerv3.ViewModels;
 using SkiaSharp;
 using System;
@@ -207,7 +206,7 @@ public partial class MainWindow : Window
             DesiredLatency = 200
         };
 
-        _cts = new CancellationTokenSource();
+        _soundWorkerCts = new CancellationTokenSource();
 
         outputDevice.PlaybackStopped += (s, args) =>
         {
@@ -215,8 +214,8 @@ public partial class MainWindow : Window
                 Console.WriteLine("Stream error: " + args.Exception.Message);
         };
 
-        _ = Task.Factory.StartNew(
-            () => SoundWorkerLoop(_cts.Token),
+        _soundWorkerTask = Task.Factory.StartNew(
+            () => SoundWorkerLoop(_soundWorkerCts.Token),
             CancellationToken.None,
             TaskCreationOptions.LongRunning,
             TaskScheduler.Default
@@ -235,9 +234,9 @@ public partial class MainWindow : Window
             try
             {
                 // Blocking wait for next item
-                var item = await _queue.Reader.ReadAsync(token);
+                var item = await _soundQueue.Reader.ReadAsync(token);
 
-                await PlaySoundInternal(item.fileName, token);
+                await PlaySoundInternal(item, token);
             }
             catch (OperationCanceledException)
             {

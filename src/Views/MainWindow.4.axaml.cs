@@ -95,9 +95,9 @@ public partial class MainWindow : Window
                 .Where(c => c.IsEnabled)
                 .ToList();
 
-            // This refuses only when no pod is enabled at all, and re-checks the button so it
-            // matches that state.
-            if (visiblePods.Count < 1)
+            // Hiding the last enabled pod is refused, and the button is re-checked so it matches
+            // that state.
+            if (visiblePods.Count <= 1 && toggle.IsChecked == false)
             {
                 toggle.IsChecked = true;
                 ShowWarningToast("Cannot hide all pods. At least one pod must remain visible.");
@@ -261,6 +261,7 @@ public partial class MainWindow : Window
     // Async method to update the app using Velopack.
     private async void UpdateApp()
     {
+        Update? updateWindow = null;
         try
         {
             var result = await ConfirmAsync("Updating will result in restarting the app. Pod configurations, active timers will not be saved. Do you want to continue?", "Confirm");
@@ -278,7 +279,9 @@ public partial class MainWindow : Window
                     // restart.
                     _vm.CanCloseApp = false;
                 }
-                ShowWarningToast("Please wait, downloading update...");
+                // The Update window tells the user to wait while the download runs.
+                updateWindow = new Update();
+                updateWindow.Show(this);
                 await _updateManager!.DownloadUpdatesAsync(_newVersion!);
 
                 _vm?._settings.SaveAsync();
@@ -293,6 +296,8 @@ public partial class MainWindow : Window
         }
         catch (Exception ex)
         {
+            updateWindow?.Close();
+            _vm?.CanCloseApp = true;
             Console.WriteLine($"Error updating app: {ex.Message}");
         }
     }

@@ -17,12 +17,7 @@ namespace ShowerManagerv3.Views;
 
 public partial class MainWindow : Window
 {
-    public MainWindow()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
-    private partial class XamlClosure_3
+    private static partial class XamlClosure_3
     {
         public static Control Build_6(INameScope nameScope)
         {
@@ -32,8 +27,8 @@ public partial class MainWindow : Window
             {
                 Background = new ImmutableSolidColorBrush(0x00FFFFFFu)
             };
-            grid.Bind(Layoutable.WidthProperty, new TemplateBinding(Layoutable.WidthProperty));
-            grid.Bind(Layoutable.MinHeightProperty, new TemplateBinding(Layoutable.MinHeightProperty));
+            grid.Bind(Layoutable.WidthProperty, new TemplateBinding(Layoutable.WidthProperty), BindingPriority.Template);
+            grid.Bind(Layoutable.MinHeightProperty, new TemplateBinding(Layoutable.MinHeightProperty), BindingPriority.Template);
 
             var track = new Track
             {
@@ -43,10 +38,10 @@ public partial class MainWindow : Window
             // The slider looks up its track by the name PART_Track in this scope; without
             // registration it cannot find the track to move.
             track.RegisterInNameScope(nameScope);
-            track.Bind(Track.MinimumProperty, new TemplateBinding(RangeBase.MinimumProperty));
-            track.Bind(Track.MaximumProperty, new TemplateBinding(RangeBase.MaximumProperty));
-            track.Bind(Track.ValueProperty, new TemplateBinding(RangeBase.ValueProperty));
-            track.Bind(Track.OrientationProperty, new TemplateBinding(Slider.OrientationProperty));
+            track.Bind(Track.MinimumProperty, new TemplateBinding(RangeBase.MinimumProperty), BindingPriority.Template);
+            track.Bind(Track.MaximumProperty, new TemplateBinding(RangeBase.MaximumProperty), BindingPriority.Template);
+            track.Bind(Track.ValueProperty, new TemplateBinding(RangeBase.ValueProperty), BindingPriority.Template);
+            track.Bind(Track.OrientationProperty, new TemplateBinding(Slider.OrientationProperty), BindingPriority.Template);
             track.IsDirectionReversed = false;
             track.HorizontalAlignment = HorizontalAlignment.Center;
             track.VerticalAlignment = VerticalAlignment.Stretch;
@@ -107,7 +102,7 @@ public partial class MainWindow : Window
                 CornerRadius = new CornerRadius(14)
             };
             // The fill comes from the accent style set on the thumb.
-            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
+            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty), BindingPriority.Template);
             return border;
         }
 
@@ -139,7 +134,7 @@ public partial class MainWindow : Window
                 HorizontalAlignment = HorizontalAlignment.Center,
                 CornerRadius = new CornerRadius(4)
             };
-            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
+            border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty), BindingPriority.Template);
             return border;
         }
 

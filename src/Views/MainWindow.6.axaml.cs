@@ -9,7 +9,7 @@ namespace ShowerManagerv3.Views;
 
 public partial class MainWindow : Window
 {
-    private static class XamlClosure_3
+    private static partial class XamlClosure_3
     {
         public static object Build_14(IServiceProvider serviceProvider)
         {
@@ -60,8 +60,8 @@ public partial class MainWindow : Window
             var button = new Button();
             // Content and CommandParameter bind the same Theme value, so the label shown and the
             // parameter on the clicked sender always match.
-            button.Bind(ContentControl.ContentProperty, new Binding("Theme"));
-            button.Bind(Button.CommandParameterProperty, new Binding("Theme"));
+            button.Bind(ContentControl.ContentProperty, new Binding("Name"));
+            button.Bind(Button.CommandParameterProperty, new Binding("Name"));
             button.Click += (sender, e) => owner?.ChangeDefaultTheme_OnClick(sender, e);
             button.HorizontalAlignment = HorizontalAlignment.Stretch;
             button.HorizontalContentAlignment = HorizontalAlignment.Center;

@@ -110,6 +110,7 @@ public partial class Pods : UserControl, INotifyPropertyChanged
 
         ShowerTimer.Tick += ShowerTimerTick;
         ShowerTimer.Start();
+        SetShowerTimerRunning(true);
 
         FirstWarningBtn.IsEnabled = true;
         SecondWarningBtn.IsEnabled = true;

@@ -80,27 +80,27 @@ public partial class Pods : UserControl, INotifyPropertyChanged
             if (Design.IsDesignMode) return;
 
             //force ignore width-height constraints on progress container
-            if (ProgressCircleCont is { MaxHeight: > 0 } && ProgressCircleCont?.Parent is Grid progressGrid)
+            if (ProgressCircleCont is { MaxHeight: > 0 and < double.PositiveInfinity } && ProgressCircleCont?.Parent is Grid progressGrid)
             {
                 // The container's MaxHeight moves to the grid row and the control's own limit is
                 // then removed. This way the row keeps the size cap and the circle can fill it.
                 progressGrid.RowDefinitions[0].MaxHeight = ProgressCircleCont.MaxHeight;
-                ProgressCircleCont.MaxHeight = 0;
+                ProgressCircleCont.MaxHeight = double.PositiveInfinity;
 
                 // Column caps are lifted only in full-width layout. Narrow layouts keep their
                 // column limits.
                 if (progressGrid.ColumnDefinitions[0].MaxWidth > 0 && !IsNotFullWidth)
                 {
-                    progressGrid.ColumnDefinitions[0].MaxWidth = 0;
-                    progressGrid.ColumnDefinitions[1].MaxWidth = 0;
-                    progressGrid.ColumnDefinitions[2].MaxWidth = 0;
+                    progressGrid.ColumnDefinitions[0].MaxWidth = double.PositiveInfinity;
+                    progressGrid.ColumnDefinitions[1].MaxWidth = double.PositiveInfinity;
+                    progressGrid.ColumnDefinitions[2].MaxWidth = double.PositiveInfinity;
                 }
             }
 
             //update margin on percentage text on 5 rooms
             if (ViewModel is { IsFiveRooms: true, IsNotFullWidth: false })
             {
-                PercentageText?.Margin = PercentageText?.Margin.Inflate(new Thickness(0, 0, 10, 0)) ?? default;
+                PercentageText?.Margin = PercentageText.Margin + new Thickness(0, 0, 10, 0);
             }
         };
     }

@@ -13,6 +13,13 @@ public partial class Warning : Window, INotifyPropertyChanged
     /// </summary>
     public new event PropertyChangedEventHandler? PropertyChanged;
 
+    /// <summary>
+    /// For the XAML compiler, which needs a parameterless constructor.
+    /// </summary>
+    public Warning() : this(string.Empty)
+    {
+    }
+
     public Warning(string message)
     {
         InitializeComponent();
