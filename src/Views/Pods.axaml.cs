@@ -251,9 +251,6 @@ public partial class Pods : UserControl, INotifyPropertyChanged
         NextRoomBtn.IsEnabled = false;
         PreviousRoomBtn.IsEnabled = false;
 
-        // The backing field is cleared without the counter being touched. The setter call at the
-        // end of the reset then sees no change and does not decrement PodsConfiguredCount.
-        _isAtLeastOneRoomSelected = false;
         IsPodSaved = false;
 
         //show history button if there's any history

@@ -85,28 +85,26 @@ public static class TestApp
     }
 
     /// <summary>
-    /// Moves the running room's start and end back, as if the seconds had passed, and lets the
-    /// timer tick.
+    /// Sets the running room's start back by the seconds given, as if they had passed, and lets
+    /// the timer tick.
     /// </summary>
-    public static void Elapse(this Pods pod, double seconds)
+    public static void RunTo(this Pods pod, double seconds)
     {
-        foreach (var name in new[] { "_startTime", "_endTime" })
-        {
-            var field = typeof(Pods).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!;
-            field.SetValue(pod, ((DateTime)field.GetValue(pod)!).AddSeconds(-seconds));
-        }
+        var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+        var start = DateTime.Now.AddSeconds(-seconds);
+        var showerTime = (int)typeof(Pods).GetField("_showerTime", flags)!.GetValue(pod)!;
+        typeof(Pods).GetField("_startTime", flags)!.SetValue(pod, start);
+        typeof(Pods).GetField("_endTime", flags)!.SetValue(pod, start.AddSeconds(showerTime));
         Pump(TimeSpan.FromMilliseconds(300));
     }
 
+    /// <summary>
+    /// Runs the dispatcher, timers included, for the time given.
+    /// </summary>
     public static void Pump(TimeSpan time)
     {
-        var end = DateTime.Now + time;
-        do
-        {
-            Dispatcher.UIThread.RunJobs();
-            Thread.Sleep(5);
-        } while (DateTime.Now < end);
-        Dispatcher.UIThread.RunJobs();
+        using var done = new CancellationTokenSource(time);
+        Dispatcher.UIThread.MainLoop(done.Token);
     }
 
     /// <summary>
