@@ -13,7 +13,8 @@ public class SettingsStore
 {
     private static readonly JsonSerializerOptions Options = new() { WriteIndented = true };
     private readonly string _folder = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ShowerManagerv3");
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
+        "ShowerManagerv3");
 
     public SettingsStore()
     {

@@ -41,7 +41,8 @@ public static class TestApp
         Application.Current!.OnFrameworkInitializationCompleted();
         var window = (MainWindow)Lifetime.MainWindow!;
         window.Show();
-        Pump(TimeSpan.FromMilliseconds(100));
+        // Long enough for the profile's theme to be applied, which MainWindow also does 200 ms on.
+        Pump(TimeSpan.FromMilliseconds(300));
         return window;
     }
 
