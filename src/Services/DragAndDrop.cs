@@ -9,12 +9,12 @@ namespace ShowerManagerv3.Services;
 
 /// <summary>
 /// Lets a pod be dragged onto another drop zone: pressing in one zone and releasing over another
-/// swaps the two zones' contents.
+/// swaps the two pods' places.
 /// </summary>
 public class DragAndDrop
 {
     private readonly List<Control> _dropZones;
-    private ContentControl? _dragSource;
+    private Control? _dragSource;
 
     public DragAndDrop(List<Control> dropZones)
     {
@@ -32,7 +32,7 @@ public class DragAndDrop
     private void OnPointerPressed(object? sender, PointerPressedEventArgs e)
     {
         if (e.GetCurrentPoint(sender as Visual).Properties.IsLeftButtonPressed)
-            _dragSource = sender as ContentControl;
+            _dragSource = sender as Control;
     }
 
     private void OnPointerReleased(object? sender, PointerReleasedEventArgs e)
@@ -41,14 +41,16 @@ public class DragAndDrop
         ResetDragState();
         // The pointer may be captured by a control in the source zone, so the zone under it is
         // found by position.
-        var target = _dropZones.OfType<ContentControl>()
-            .FirstOrDefault(zone => zone.IsEffectivelyVisible && new Rect(zone.Bounds.Size).Contains(e.GetPosition(zone)));
-        if (source is null || target is null || ReferenceEquals(source, target)) return;
+        var target = _dropZones.FirstOrDefault(zone =>
+            zone.IsEffectivelyVisible && new Rect(zone.Bounds.Size).Contains(e.GetPosition(zone)));
+        if (source?.Parent is not Control sourceCell || target?.Parent is not Control targetCell || source == target) return;
 
-        var sourceContent = source.Content;
-        var targetContent = target.Content;
-        source.Content = null;
-        target.Content = sourceContent;
-        source.Content = targetContent;
+        // The zones' cells trade places; each pod stays in its own cell.
+        foreach (var property in new[] { Grid.ColumnProperty, Grid.RowProperty, Grid.RowSpanProperty })
+        {
+            var value = sourceCell.GetValue(property);
+            sourceCell.SetValue(property, targetCell.GetValue(property));
+            targetCell.SetValue(property, value);
+        }
     }
 }

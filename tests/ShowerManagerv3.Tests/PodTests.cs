@@ -16,6 +16,18 @@ namespace ShowerManagerv3.Tests;
 
 public class PodTests
 {
+    /// <summary>
+    /// Alpha with its first room, given one minute, saved and started.
+    /// </summary>
+    private static Pods StartOneMinuteRoom()
+    {
+        var pod = TestApp.Start().Pod(1);
+        pod.ViewModel.ShowerTime1 = 1;
+        pod.Configure(0);
+        pod.Find<Button>("StartTimerBtn").Press();
+        return pod;
+    }
+
     [AvaloniaFact]
     public void ConfigurePod_SavesTheClickOrder_DimsTheOthers_AndResetClearsIt()
     {
@@ -56,10 +68,7 @@ public class PodTests
     [AvaloniaFact]
     public void TimeARoom_GivesTheThreeWarningsAndOutOfTime()
     {
-        var pod = TestApp.Start().Pod(1);
-        pod.ViewModel.ShowerTime1 = 1;
-        pod.Configure(0);
-        pod.Find<Button>("StartTimerBtn").Press();
+        var pod = StartOneMinuteRoom();
         var percentage = pod.Find<TextBlock>("PercentageText");
         var icons = pod.Find<Grid>("MiniWarningContainer1").Children;
 
@@ -88,10 +97,7 @@ public class PodTests
     [AvaloniaFact]
     public void WarningButton_StopsItsOwnBlinking_AndShowerDoneSkipsTheWarning()
     {
-        var pod = TestApp.Start().Pod(1);
-        pod.ViewModel.ShowerTime1 = 1;
-        pod.Configure(0);
-        pod.Find<Button>("StartTimerBtn").Press();
+        var pod = StartOneMinuteRoom();
         var first = pod.Find<Button>("FirstWarningBtn");
 
         pod.RunTo(20.1);
@@ -109,11 +115,8 @@ public class PodTests
     [AvaloniaFact]
     public void StopRestartAndAddTime_ControlTheRunningRoom()
     {
-        var pod = TestApp.Start().Pod(1);
-        pod.ViewModel.ShowerTime1 = 1;
-        pod.Configure(0);
+        var pod = StartOneMinuteRoom();
         var restart = pod.Find<Button>("RestartTimerBtn");
-        pod.Find<Button>("StartTimerBtn").Press();
         Assert.True(restart.IsVisible);
         Assert.True(pod.ViewModel.IsShowerTimerRunning);
 
@@ -242,19 +245,20 @@ public class PodTests
     }
 
     [AvaloniaFact]
-    public void DraggingAPod_OntoAnotherDropZone_SwapsThem()
+    public void DraggingAPod_OntoAnotherDropZone_SwapsTheirPlaces()
     {
         var window = TestApp.Start();
-        var alpha = window.Pod(1);
-        var bravo = window.Pod(2);
+        var alpha = (Grid)window.Find<Grid>("PodContentGrid").Children[0];
+        var other = (Grid)window.Find<Grid>("PodContentGrid").Children[4];
         Point Centre(string zone) => window.Find<ContentControl>(zone).TranslatePoint(new Point(200, 150), window)!.Value;
 
         window.MouseDown(Centre("Pod1Content"), MouseButton.Left);
-        window.MouseMove(Centre("Pod2Content"));
-        window.MouseUp(Centre("Pod2Content"), MouseButton.Left);
+        window.MouseMove(Centre("Pod5Content"));
+        window.MouseUp(Centre("Pod5Content"), MouseButton.Left);
         TestApp.Pump(TimeSpan.FromMilliseconds(50));
 
-        Assert.Same(bravo, window.Pod(1));
-        Assert.Same(alpha, window.Pod(2));
+        Assert.Equal([2, 0, 2], new[] { Grid.GetColumn(alpha), Grid.GetRow(alpha), Grid.GetRowSpan(alpha) });
+        Assert.Equal([0, 0, 1], new[] { Grid.GetColumn(other), Grid.GetRow(other), Grid.GetRowSpan(other) });
+        Assert.Equal("Alpha", window.Pod(1).ViewModel.PodName);
     }
 }
