@@ -62,6 +62,7 @@ public class PodTests
             Assert.True(pod.Room(room).IsEnabled);
         });
         Assert.False(save.IsEnabled);
+        Assert.False(pod.Find<Button>("StartTimerBtn").IsEnabled);
         Assert.False(window.ViewModel().IsAnyPodConfigured);
     }
 
