@@ -246,6 +246,24 @@ public class PodTests
     }
 
     [AvaloniaFact]
+    public void AtTheSmallestWindow_EveryRoomAndTheTimesFitTheirPod()
+    {
+        var window = TestApp.Start();
+        window.Width = window.MinWidth;
+        window.Height = window.MinHeight;
+        TestApp.Pump(TimeSpan.FromMilliseconds(300));
+
+        foreach (var pod in new[] { window.Pod(1), window.Pod(5) })
+        {
+            var times = (StackPanel)pod.Find<Button>("PreviousRoomBtn").Parent!;
+            Control[] parts = [.. Enumerable.Range(0, pod.ViewModel.IsFiveRooms ? 5 : 4).Select(pod.RoomGrid),
+                times.Children[^1], pod.Find<ToggleButton>("ToggleShowerDoneBtn")];
+            Assert.All(parts, part => Assert.True(new Rect(pod.Bounds.Size).Contains(
+                part.TranslatePoint(new Point(part.Bounds.Width, part.Bounds.Height), pod)!.Value)));
+        }
+    }
+
+    [AvaloniaFact]
     public void DraggingAPod_OntoAnotherDropZone_SwapsTheirPlaces()
     {
         var window = TestApp.Start();
