@@ -8,7 +8,7 @@ using ShowerManagerv3.Views;
 
 namespace ShowerManagerv3;
 
-public class App : Application
+public partial class App : Application
 {
     public override void Initialize()
     {

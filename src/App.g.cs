@@ -90,9 +90,9 @@ namespace ShowerManagerv3
             {
                 var brush = new LinearGradientBrush
                 {
-                    StartPoint = new RelativePoint(0, 0, RelativeUnit.Absolute),
+                    StartPoint = new RelativePoint(0, 0, RelativeUnit.Relative),
                     SpreadMethod = GradientSpreadMethod.Reflect,
-                    EndPoint = new RelativePoint(1, 1, RelativeUnit.Absolute),
+                    EndPoint = new RelativePoint(1, 1, RelativeUnit.Relative),
                 };
                 brush.GradientStops.Add(Stop(firstStopKey, 0));
                 brush.GradientStops.Add(Stop(middleStopKey, 0.5));

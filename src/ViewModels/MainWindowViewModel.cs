@@ -314,7 +314,7 @@ public partial class MainWindowViewModel : ViewModelBase
 
         if (!IsProgressiveFuse) return;
 
-        if (!DetectedShower)
+        if (DetectedShower)
         {
             // With no recorded end there is no stop window to check, so nothing below runs.
             if (_lastDetectedShowerEnd == DateTime.MinValue) return;

@@ -311,7 +311,7 @@ public partial class Pods : UserControl, INotifyPropertyChanged
         var warning = warningStage switch
         {
             1 => "5minutewarning",
-            2 => "showertimeisup",
+            2 => "10minutewarning",
             3 => "outoftime",
             _ => throw new ArgumentOutOfRangeException(nameof(warningStage), warningStage, null)
         };
@@ -573,7 +573,7 @@ public partial class Pods : UserControl, INotifyPropertyChanged
 
 
     /// <summary>
-    /// Only rooms 1 to 4 are reset here, so the room 5 values keep what they last held.
+    /// Clears the current room's times and those of rooms 1 to 5.
     /// </summary>
     private void ResetAllTimeBindings()
     {
@@ -604,6 +604,11 @@ public partial class Pods : UserControl, INotifyPropertyChanged
         ViewModel.Room4TotalTime     = "--:--";
         ViewModel.Room4RemainingTime = "--:--";
         ViewModel.Room4EndTime       = "--:--";
+
+        ViewModel.Room5StartTime     = "--:--";
+        ViewModel.Room5TotalTime     = "--:--";
+        ViewModel.Room5RemainingTime = "--:--";
+        ViewModel.Room5EndTime       = "--:--";
     }
 
 

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Channels;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
@@ -72,6 +76,11 @@ public class PodTests
         var pod = StartOneMinuteRoom();
         var percentage = pod.Find<TextBlock>("PercentageText");
         var icons = pod.Find<Grid>("MiniWarningContainer1").Children;
+        // The sound worker is stopped, so the spoken warnings stay in its queue to be read.
+        var flags = BindingFlags.NonPublic | BindingFlags.Instance;
+        var window = (MainWindow)TopLevel.GetTopLevel(pod)!;
+        ((CancellationTokenSource)typeof(MainWindow).GetField("_soundWorkerCts", flags)!.GetValue(window)!).Cancel();
+        var sounds = ((Channel<string>)typeof(MainWindow).GetField("_soundQueue", flags)!.GetValue(window)!).Reader;
 
         pod.RunTo(9.8);
         Assert.Equal("16%", percentage.Text);
@@ -93,6 +102,11 @@ public class PodTests
         Assert.Contains("Active", pod.Find<Button>("ThirdWarningBtn").Classes);
         Assert.Contains("Done", pod.Find<Button>("FirstWarningBtn").Classes);
         Assert.False(pod.Find<Button>("AddTimeBtn").IsEnabled);
+        var queued = new List<string>();
+        while (sounds.TryRead(out var file))
+            queued.Add(file);
+        Assert.Equal([@"tts\female\type1\Alpha\5minutewarning.mp3", @"tts\female\type1\Alpha\10minutewarning.mp3",
+            @"tts\female\type1\Alpha\outoftime.mp3"], queued);
     }
 
     [AvaloniaFact]

@@ -13,6 +13,7 @@ using Avalonia.Styling;
 using Avalonia.VisualTree;
 using ShowerManagerv3.Themes;
 using ShowerManagerv3.Views;
+using Velopack;
 using Xunit;
 
 namespace ShowerManagerv3.Tests;
@@ -232,5 +233,15 @@ public class WindowTests
 
         Assert.Equal("Unable to download or run installer.", Assert.Single(Toasts(window)).WarningText);
         Assert.True(window.ViewModel().CanCloseApp);
+
+        // An update whose download fails (this run is no installed build) lets the app close again.
+        typeof(MainWindow).GetField("_newVersion", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .SetValue(window, new UpdateInfo(new VelopackAsset(), false, null, []));
+        window.Find<Button>("UpdateBtn").Press();
+        var dialog = Assert.Single(window.OwnedWindows.OfType<DialogWindow>());
+        ((Button)dialog.GetVisualDescendants().OfType<Button>().Single(button => (string)button.Content! == "Yes")).Press();
+        TestApp.Pump(TimeSpan.FromMilliseconds(500));
+        Assert.True(window.ViewModel().CanCloseApp);
+        Assert.Empty(window.OwnedWindows.OfType<Update>());
     }
 }
