@@ -17,14 +17,14 @@ sealed class Program
         // runs.
         using var appLogStream = File.Open("app.log", FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
         appLogStream.SetLength(0);
-        var appLogger = new StreamWriter(appLogStream);
+        var appLogger = new StreamWriter(appLogStream) { AutoFlush = true };
         // From here on, stderr goes to app.log and stdout goes to vad_mask_audio_only.log. The
-        // writers are not auto-flushed, so output appears only when their buffers flush.
+        // writers flush on every write, so no output is lost when the app exits or crashes.
         Console.SetError(appLogger);
 
         using var currentAudioLogStream = File.Open("vad_mask_audio_only.log", FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
         currentAudioLogStream.SetLength(0);
-        var currentAudioLogger = new StreamWriter(currentAudioLogStream);
+        var currentAudioLogger = new StreamWriter(currentAudioLogStream) { AutoFlush = true };
         Console.SetOut(currentAudioLogger);
 
         // Velopack must run first, before Avalonia starts, so it can handle its install and update

@@ -295,7 +295,8 @@ public partial class MainWindow : Window
 
             void OnStopped(object? s, StoppedEventArgs e)
             {
-                tcs.TrySetCanceled();
+                outputDevice.PlaybackStopped -= OnStopped;
+                tcs.TrySetResult();
             }
         }
         catch (OperationCanceledException)

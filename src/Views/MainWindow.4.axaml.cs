@@ -284,7 +284,7 @@ public partial class MainWindow : Window
                 updateWindow.Show(this);
                 await _updateManager!.DownloadUpdatesAsync(_newVersion!);
 
-                _vm?._settings.SaveAsync();
+                await _vm?._settings.SaveAsync();
                 
                 if (_vm != null)
                 {
