@@ -1,561 +1,553 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.Primitives;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Media.Imaging;
+using Avalonia.Media;
+using Avalonia.Threading;
+using Avalonia.Styling;
 using Avalonia.VisualTree;
-using ShowerManagerv3.Models;
+using NAudio.Wave;
 using ShowerManagerv3.Services;
-using ShowerManagerv3.ViewModels;
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Threading.Channels;
 using Velopack;
+using ShowerManagerv3.ViewModels;
+using ShowerManagerv3.Services.Messaging;
+using Window = Avalonia.Controls.Window;
+using System.Threading;
 
-namespace ShowerManagerv3.Views;
-
-public partial class MainWindow : Window
+namespace ShowerManagerv3.Views
 {
-    public MainWindow()
+    /// <summary>
+    /// Main application window. Handles UI composition, user interactions, and
+    /// coordinates viewmodel events, persistence, and audio services.
+    /// </summary>
+    public partial class MainWindow : Window
     {
-        InitializeComponent();
-    }
+        private bool _ignoreWindowResize;
+        private bool _isClosingAfterSave;
+        public bool isLayoutChanged;
+        private UpdateInfo? _newVersion;
+        private MainWindowViewModel? _vm;
+        //Sound
+        private Task? _soundWorkerTask;
+        private CancellationTokenSource? _soundWorkerCts;
+        private readonly Channel<string> _soundQueue;
+        private WaveOutEvent? _currentOutputDevice;
+        private readonly object _soundLock = new();
+        private WaveOutEvent outputDevice;
 
-    protected override void OnKeyDown(KeyEventArgs e)
-    {
-        // Without the expected view model, keys go straight to the base handler and nothing below
-        // runs.
-        if (DataContext is not MainWindowViewModel vm) 
+        // Warning toast
+        private Task? _warningToastWorkerTask;
+        private readonly Channel<WarningToastRequest> _warningToastQueue;
+        private readonly UpdateManager? _updateManager;
+        private bool _firstRun;
+
+        public MainWindow()
         {
-            base.OnKeyDown(e);
-            return;
+            // One consumer loop reads the queue while any number of callers may enqueue sounds,
+            // hence a single reader and multiple writers.
+            _soundQueue = Channel.CreateUnbounded<string>(new UnboundedChannelOptions
+            {
+                SingleReader = true,
+                SingleWriter = false
+            });
+
+            // Same single-reader, multi-writer pattern as the sound queue, so warning toasts are
+            // shown one at a time in request order.
+            _warningToastQueue = Channel.CreateUnbounded<WarningToastRequest>(new UnboundedChannelOptions()
+            {
+                SingleReader = true,
+                SingleWriter = false
+            });
+
+            outputDevice = new WaveOutEvent();
+            InitializeComponent();
+            // Attached for both tunnel and bubble phases. With handledEventsToo false, a release
+            // already marked handled before reaching the slider is not delivered.
+            VolumeSlider.AddHandler(PointerReleasedEvent, VolumeSlider_OnPointerReleased, Avalonia.Interactivity.RoutingStrategies.Bubble | Avalonia.Interactivity.RoutingStrategies.Tunnel, false);
+            InitializeSettingsBox();
+            InitSound();
+            DragAndDrop = new DragAndDrop(DropZones);
+            DataContextChanged += (_, _) =>
+            {
+                MyViewModel = DataContext as MainWindowViewModel;
+                // Initial default volume; VM will overwrite with persisted value on load.
+                try
+                {
+                    // Only a zero or negative volume is replaced, so a persisted positive value is
+                    // left as it is.
+                    if (_vm is not null && _vm.Volume <= 0d) _vm.Volume = 25d;
+                }
+                catch { }
+            };
+
+            if (!RuntimeEnvironment.IsDevelopmentRun())
+            {
+                _updateManager = new UpdateManager("https://updates.example/releases/ShowerManager3");
+                // The update check is skipped when a debugger or Rider environment variable is
+                // present, but the manager is still created.
+                if (!IsRunningFromRider()) CheckForAppUpdates();
+            }
+
+            Loaded += (_, _) =>
+            {
+                // Posted to the dispatcher so the visibility change runs after the current Loaded
+                // handling finishes.
+                Dispatcher.UIThread.Post(() => CustomThemesItemsControl?.SetValue(Visual.IsVisibleProperty, true));
+            };
+
+            Opened += async (_, e) =>
+            {
+                LoadPodContent();
+                await LoadSettingsOnWindowOpened();
+                await MainWindow_Opened(this, e);
+            };
+            SizeChanged += (_, _) => ResizePods();
+
+            // Closing
+            Closing += MainWindow_OnClosing;
         }
 
-        // ── Dialog Navigation (Escape and Tab) ──
-        if (vm.IsShowingSettings)
+        private DragAndDrop? DragAndDrop { get; set; }
+
+        private MainWindowViewModel? MyViewModel
         {
-            // Dialogs are checked top-down, and the first open one claims Escape and Tab, so the
-            // order of these blocks sets which dialog wins when several are open.
-            if (e.Key == Key.Escape)
+            get => _vm;
+            set
             {
-                vm.ToggleSettingsCommand.Execute(null);
-                e.Handled = true;
-                return;
-            }
+                // Guards against subscribing the same view model twice. The old instance is
+                // unsubscribed before the swap so it stops driving this window.
+                if (ReferenceEquals(_vm, value))
+                    return;
 
-            if (e.Key == Key.Tab)
-            {
-                // Shift+Tab cycles backward; focus is kept inside the dialog instead of reaching
-                // controls behind it.
-                bool isBackward = e.KeyModifiers.HasFlag(KeyModifiers.Shift);
-                FocusWithinSettings(this, isBackward);
-                e.Handled = true;
-                return;
-            }
-        }
+                if (_vm is not null)
+                {
+                    _vm.PropertyChanged -= OnViewModelPropertyChanged;
+                    _vm.SelectedProfileApplied -= OnSelectedProfileApplied;
+                }
 
-        if (vm.IsShowingEditLog)
-        {
-            if (e.Key == Key.Escape)
-            {
-                vm.CancelEditCommand.Execute(null);
-                e.Handled = true;
-                return;
-            }
+                _vm = value;
 
-            if (e.Key == Key.Tab)
-            {
-                bool isBackward = e.KeyModifiers.HasFlag(KeyModifiers.Shift);
-                FocusWithinEditDialog(this, isBackward);
-                e.Handled = true;
-                return;
-            }
-        }
+                if (_vm is not null)
+                {
+                    _vm.PropertyChanged += OnViewModelPropertyChanged;
+                    _vm.SelectedProfileApplied += OnSelectedProfileApplied;
+                }
 
-        if (vm.IsAddCardOverlayVisible)
-        {
-            if (e.Key == Key.Escape)
-            {
-                vm.IsAddCardOverlayVisible = false;
-                e.Handled = true;
-                return;
-            }
-
-            if (e.Key == Key.Tab)
-            {
-                bool isBackward = e.KeyModifiers.HasFlag(KeyModifiers.Shift);
-                FocusWithinOverlay(this, isBackward);
-                e.Handled = true;
-                return;
-            }
-        }
-
-        if (vm.IsBulkAddPopupVisible)
-        {
-            if (e.Key == Key.Escape)
-            {
-                vm.IsBulkAddPopupVisible = false;
-                e.Handled = true;
-                return;
-            }
-
-            if (e.Key == Key.Tab)
-            {
-                bool isBackward = e.KeyModifiers.HasFlag(KeyModifiers.Shift);
-                FocusWithinBulkPopup(this, isBackward);
-                e.Handled = true;
-                return;
-            }
-        }
-
-        if (vm.IsConfigAddInline)
-        {
-            if (e.Key == Key.Escape)
-            {
-                vm.CancelConfigAddCommand.Execute(null);
-                e.Handled = true;
-                return;
-            }
-
-            if (e.Key == Key.Tab)
-            {
-                bool isBackward = e.KeyModifiers.HasFlag(KeyModifiers.Shift);
-                FocusWithinConfigAddInline(this, isBackward);
-                e.Handled = true;
-                return;
-            }
-        }
-
-        if (vm.IsPriorityMenuVisible)
-        {
-            if (e.Key == Key.Escape)
-            {
-                vm.IsPriorityMenuVisible = false;
-                e.Handled = true;
-                return;
+                ApplyVolumeToCurrentSound();
             }
         }
 
-        // Z, X and C choose top, middle and bottom priority only while the priority menu is open,
-        // and they win over configured bindings.
-        if (vm.IsPriorityMenuVisible)
+        private UserSettings? Settings => _vm?._settings.Current;
+
+        /// <summary>
+        /// A new list is built on every access, so callers should not rely on the same instance.
+        /// </summary>
+        private List<Control> DropZones => new()
         {
-            if (e.Key == Key.Z)
+            Pod1Content,
+            Pod2Content,
+            Pod3Content,
+            Pod4Content,
+            Pod5Content,
+        };
+
+        public bool IsFirstRun
+        {
+            set
             {
-                vm.SetPriority(0);
-                e.Handled = true;
-                return;
-            }
-            if (e.Key == Key.X)
-            {
-                vm.SetPriority(1);
-                e.Handled = true;
-                return;
-            }
-            if (e.Key == Key.C)
-            {
-                vm.SetPriority(2);
-                e.Handled = true;
-                return;
+                _firstRun = value;
             }
         }
 
-        // ── Digit key inputs in Add Card Overlay ──
-        if (vm.IsAddCardOverlayVisible)
+        private void OnSelectedProfileApplied(object? sender, EventArgs e)
         {
-            if (e.Key >= Key.D0 && e.Key <= Key.D9)
+            ApplyCurrentProfileVisualSettings();
+        }
+
+        private async void MainWindow_OnClosing(object? sender, WindowClosingEventArgs e)
+        {
+            // Guard: if closing is blocked, cancel immediately.
+            if (_vm is { CanCloseApp: false })
             {
-                char digit = (char)('0' + (int)(e.Key - Key.D0));
-                // A leading zero is ignored, and the name is capped at 10 characters; the key is
-                // consumed even when the digit is dropped.
-                if ((digit != '0' || !string.IsNullOrEmpty(vm.NewClimberName)) && vm.NewClimberName.Length < 10)
-                    vm.NewClimberName += digit;
-                e.Handled = true;
+                // While the view model reports CanCloseApp false, every close attempt is
+                // cancelled, including ones not started from the close button.
+                e.Cancel = true;
                 return;
             }
-            if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
-            {
-                char digit = (char)('0' + (int)(e.Key - Key.NumPad0));
-                if ((digit != '0' || !string.IsNullOrEmpty(vm.NewClimberName)) && vm.NewClimberName.Length < 10)
-                    vm.NewClimberName += digit;
-                e.Handled = true;
+
+            // If we're not already closing-after-save, do the one-time async save.
+            var s = _vm?._settings.Current;
+            if (s is null)
                 return;
+
+            // The first close request is cancelled and bounds and position are written to
+            // settings, then the flag is set and Close() is called again; on that second pass this
+            // return lets the window actually close. Without the flag every close would cancel
+            // itself.
+            if (_isClosingAfterSave) return;
+            e.Cancel = true;
+            try
+            {
+                s.WindowHeight = Bounds.Height;
+                s.WindowWidth = Bounds.Width;
+                s.WindowX = Position.X;
+                s.WindowY = Position.Y;
+            }
+            catch (Exception exception)
+            {
+                Console.WriteLine(exception);
+            }
+            finally
+            {
+                // Set in finally so the second Close() goes through even when reading Bounds or
+                // Position throws.
+                _isClosingAfterSave = true;
+                Close();
             }
         }
 
-        // ── Number pad keys for Bulk Add ──
-        if (vm.IsBulkAddPopupVisible)
+        private async Task SaveSettingsOnCloseAsync()
         {
-            if (e.Key >= Key.D0 && e.Key <= Key.D9)
-            {
-                char digit = (char)('0' + (int)(e.Key - Key.D0));
-                // Bulk input has no length cap, unlike the climber name above, and also drops
-                // leading zeros.
-                if (digit != '0' || !string.IsNullOrEmpty(vm.BulkAddInput))
-                    vm.BulkAddInput += digit;
-                e.Handled = true;
+            var s = _vm?._settings.Current;
+            if (s is null) return;
+            // Writes the pods' orders beside the user settings, then saves both.
+            await LoadSettingsOnWindowOpened();
+        }
+
+        private static bool IsRunningFromRider()
+        {
+            // 1. Check if debugger is attached (Direct run/debug in Rider)
+            if (Debugger.IsAttached)
+                return true;
+
+            // 2. Check for Rider/JetBrains environment variables
+            // These are set by the Rider backend/unit test runner
+            string? riderPath = Environment.GetEnvironmentVariable("IDEA_INITIAL_DIRECTORY");
+            string? vshost = Environment.GetEnvironmentVariable("RIDER_INSTRUMENTATION_RESULTS_PATH");
+
+            // Either Rider variable being non-empty counts as running from the IDE.
+            return !string.IsNullOrEmpty(riderPath) || !string.IsNullOrEmpty(vshost);
+        }
+
+        private async Task CheckForAppUpdates()
+        {
+            if (_updateManager is null)
                 return;
+
+            try
+            {
+                // A null result means no newer release is available. Failures are only logged, so
+                // the app keeps running without an update prompt.
+                var update = await _updateManager.CheckForUpdatesAsync();
+
+                if (update is null)
+                    return;
+
+                _newVersion = update;
+                UpdateGreenDot();
             }
-            if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
+            catch (Exception ex)
             {
-                char digit = (char)('0' + (int)(e.Key - Key.NumPad0));
-                if (digit != '0' || !string.IsNullOrEmpty(vm.BulkAddInput))
-                    vm.BulkAddInput += digit;
-                e.Handled = true;
-                return;
-            }
-            if (e.Key == Key.Back)
-            {
-                if (!string.IsNullOrEmpty(vm.BulkAddInput))
-                    vm.BulkAddInput = vm.BulkAddInput[..^1];
-                e.Handled = true;
-                return;
-            }
-            if (e.Key == Key.Delete)
-            {
-                vm.BulkAddInput = string.Empty;
-                e.Handled = true;
-                return;
-            }
-            if (e.Key == Key.Enter)
-            {
-                vm.BulkAddClimbsCommand.Execute(null);
-                e.Handled = true;
-                return;
-            }
-            // R here runs the bulk add and shadows any binding on R while the popup is open.
-            if (e.Key == Key.R)
-            {
-                vm.RunBulkAddCommand.Execute(null);
-                e.Handled = true;
-                return;
+                Debug.WriteLine($"[Update] Check failed: {ex}");
             }
         }
 
-        // ── Number pad key inputs ──
-        if (vm.IsAddCardOverlayVisible)
+        private void ResizePods()
         {
-            if (e.Key == Key.Enter)
+            PodContentGrid?.Children
+                .OfType<Grid>()
+                .ToList()
+                .ForEach(grid =>
+                {
+                    // Expects the pod control to be the second child of each Grid; Children[1]
+                    // throws on a Grid with fewer than two children.
+                    if (grid.Children[1] is ContentControl { Content: Pods pods })
+                    {
+                        pods.ResizeEvent();
+                    }
+                });
+        }
+
+        protected override async void OnClosed(EventArgs e)
+        {
+            await SaveSettingsOnCloseAsync();
+            // Cancels the sound worker's token so its read loop can stop once the window is gone.
+            if (_soundWorkerCts is not null) await _soundWorkerCts.CancelAsync();
+            base.OnClosed(e);
+        }
+
+        private async void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(MainWindowViewModel.Volume))
+                ApplyVolumeToCurrentSound();
+
+            if (e.PropertyName == nameof(MainWindowViewModel.SelectedProfile))
             {
-                vm.ConfirmAddClimberCommand.Execute(null);
-                e.Handled = true;
-                return;
+                // Give VM a moment to finish profile->global apply (ShowGridLines, DisableNewBreak, etc.)
+                await Task.Delay(200);
+                ApplyCurrentProfileVisualSettings();
             }
         }
 
-        // Check for configured bindings first
-        var shiftHeld = e.KeyModifiers.HasFlag(KeyModifiers.Shift);
-        // Shift must match exactly: a binding without RequireShift does not fire while Shift is
-        // held. When several bindings match, the first one in the list wins.
-        var binding = PersistenceService.Instance.Settings.KeyBindings
-            .FirstOrDefault(b => b.Key == e.Key && (b.RequireShift ? shiftHeld : !shiftHeld));
-
-        if (binding != null)
+        private void ApplyVolumeToCurrentSound()
         {
-            switch (binding.Action)
+            try
             {
-                case KeyAction.TopPriority:
-                    vm.SetPriority(0);
-                    break;
-                case KeyAction.MidPriority:
-                    vm.SetPriority(1);
-                    break;
-                case KeyAction.BottomPriority:
-                    vm.SetPriority(2);
-                    break;
-                case KeyAction.ClimbNext:
-                    vm.ClimbNextCommand.Execute(null);
-                    break;
-                case KeyAction.UndoClimb:
-                    vm.UndoClimbCommand.Execute(null);
-                    break;
-                case KeyAction.ToggleChangeClimber:
-                    vm.ToggleShowerTabCommand.Execute((ShowerSlot?)null);
-                    break;
-                case KeyAction.TopTabSelect:
-                case KeyAction.TopTabConfirm:
-                    // With the change-climber list open and no history entry selected, the select
-                    // and confirm actions pick that slot; otherwise they act as a toggle.
-                    if (vm.IsChangingClimber && vm.SelectedHistoryClimber == null)
-                        vm.ChangeToClimberCommand.Execute(ShowerSlot.Top);
-                    else
-                        vm.ToggleShowerTabCommand.Execute((ShowerSlot?)null);
-                    break;
-                case KeyAction.BottomTabSelect:
-                case KeyAction.BottomTabConfirm:
-                    if (vm.IsChangingClimber && vm.SelectedHistoryClimber == null)
-                        vm.ChangeToClimberCommand.Execute(ShowerSlot.Bottom);
-                    else
-                        vm.ToggleShowerTabCommand.Execute((ShowerSlot?)null);
-                    break;
-                case KeyAction.DeleteHistoryEntry:
-                    vm.DeleteSelectedHistoryEntryCommand.Execute(null);
-                    break;
-                case KeyAction.SaveHistory:
-                    vm.SaveHistoryCommand.Execute(null);
-                    break;
-                case KeyAction.ToggleSettings:
-                    vm.ToggleSettingsCommand.Execute(null);
-                    break;
-                case KeyAction.ToggleHistory:
-                    vm.ToggleHistoryCommand.Execute(null);
-                    break;
-                case KeyAction.Cancel:
-                    if (vm.IsShowingSettings) { vm.ToggleSettingsCommand.Execute(null); break; }
-                    if (vm.IsShowingEditLog) { vm.CancelEditCommand.Execute(null); break; }
-                    if (vm.IsAddCardOverlayVisible) { vm.IsAddCardOverlayVisible = false; break; }
-                    // Cancel closes only the topmost open thing in this order, one per key press.
-                    if (vm.IsMidTab) { vm.CancelShowerTab(); break; }
-                    break;
-                case KeyAction.IncrementTop:
-                    vm.AdjustCurrentClimberByStepCommand.Execute((ShowerSlot.Top, 1));
-                    break;
-                case KeyAction.DecrementTop:
-                    vm.AdjustCurrentClimberByStepCommand.Execute((ShowerSlot.Top, -1));
-                    break;
-                case KeyAction.IncrementBottom:
-                    vm.AdjustCurrentClimberByStepCommand.Execute((ShowerSlot.Bottom, 1));
-                    break;
-                case KeyAction.DecrementBottom:
-                    vm.AdjustCurrentClimberByStepCommand.Execute((ShowerSlot.Bottom, -1));
-                    break;
-                case KeyAction.ToggleEditForName:
-                    if (vm.IsChangingClimber && vm.SelectedHistoryClimber == null && !string.IsNullOrWhiteSpace(vm.ChangeClimberText))
-                        vm.EditSelectedForNameCommand.Execute(null);
-                    else if (vm.IsMidTab)
-                        vm.ToggleMidEditCommand.Execute(null);
-                    else
-                        vm.ToggleEditForNameCommand.Execute(null);
-                    break;
-                case KeyAction.ToggleEditScaling:
-                    if (vm.IsMidTab)
-                        vm.ToggleMidEditCommand.Execute(null);
-                    else
-                        vm.ToggleEditForTimeCommand.Execute(null);
-                    break;
-                case KeyAction.ToggleEditTimeBetween:
-                    vm.ToggleEditForTimeBetweenCommand.Execute(null);
-                    break;
-                case KeyAction.ToggleReasonDropdown:
-                    if (vm.IsEditingMidName)
-                        vm.ToggleMidEditReasonCommand.Execute(null);
-                    else if (vm.IsEditingForName)
-                        vm.ToggleEditReasonCommand.Execute(null);
-                    else if (vm.IsEditingForTime)
-                        vm.ToggleEditTimeReasonCommand.Execute(null);
-                    else if (vm.IsEditingForTimeBetween)
-                        vm.ToggleEditTimeBetweenReasonCommand.Execute(null);
-                    break;
+                // Maps the 0 to 100 slider scale to the 0.0 to 1.0 device volume, e.g. 25 becomes
+                // 0.25f and 150 becomes 1.0f. With no view model it falls back to full volume.
+                var vol = (float)Math.Clamp((MyViewModel?.Volume ?? 100) / 100.0, 0.0, 1.0);
+
+                // The device is read under _soundLock so it cannot be swapped between the null
+                // check and the assignment by a writer holding the same lock.
+                lock (_soundLock)
+                {
+                    if (_currentOutputDevice is not null)
+                        _currentOutputDevice.Volume = vol;
+                }
             }
-            // Every matched binding consumes the key, even actions that did nothing in the current
-            // state, so the fallbacks below never see it.
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+        }
+
+
+        // Drag handling
+        private void DragHandle_OnPointerPressed(object? sender, PointerPressedEventArgs e)
+        {
+            // Only the left button starts a window drag; Handled stops the press reaching other
+            // handlers.
+            if (!e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
+                return;
+
+            if (IsInsideHeaderInteractive(e.Source))
+                return;
+
+            BeginMoveDrag(e);
             e.Handled = true;
-            if (e.Handled) return;
         }
 
-        // Hard-wired fallbacks (utility keys that are always active)
-        switch (e.Key)
+        private static bool IsInsideHeaderInteractive(object? eventSource)
         {
-            case Key.F4:
-                vm.ScaleRequestedCommand.Execute(true);
-                break;
-            case Key.F6:
-                // F6 measures time since HeldClimbTime; at 10 seconds or more it asks for the
-                // scale dialog, and below that it keeps the current climber.
-                var secs = (int)(DateTime.Now - vm.HeldClimbTime).TotalSeconds;
-                if (secs >= 10)
-                    vm.ShowScaleDialogCommand.Execute(null);
-                else
-                    vm.KeepClimberCommand.Execute(null);
-                break;
-            case Key.OemPlus:
-                vm.SeedToNextMonthCommand.Execute(null);
-                break;
-            case Key.OemMinus:
-                vm.SeedToPrevMonthCommand.Execute(null);
-                break;
-            default:
-                // Unlisted keys return unhandled so that normal control input, such as typing in
-                // text boxes, still works.
+            if (eventSource is not Button btn) return false;
+            return btn.GetVisualAncestors().Prepend(btn)
+                .OfType<Control>()
+                .Any(c => c is Button);
+        }
+
+
+        /// <summary>
+        /// Loads pod content and preserves current visibility, size, and layout
+        /// behavior for five displayed Pods.
+        /// </summary>
+        private void LoadPodContent()
+        {
+            // When there is no view model, every pod starts with a null order history and a null
+            // default shower time.
+            var settings = MyViewModel?._settings.Shared;
+
+            Pod1Content.Content = new Pods
+            {
+                HostWindow = this,
+                DataContext = new PodsViewModel
+                {
+                    ShowerOrderHistory = settings?.Pod1ShowerOrder,
+                    DefaultShowerTime = settings?.DefaultShowerTime,
+                    PodLetter = 'A',
+                    PodName = "Alpha",
+                    RoomName1 = "A1",
+                    RoomName2 = "A2",
+                    RoomName3 = "A3",
+                    RoomName4 = "A4"
+                }
+            };
+
+            Pod2Content.Content = new Pods
+            {
+                HostWindow = this,
+                DataContext = new PodsViewModel
+                {
+                    ShowerOrderHistory = settings?.Pod2ShowerOrder,
+                    DefaultShowerTime = settings?.DefaultShowerTime,
+                    PodLetter = 'B',
+                    PodName = "Bravo",
+                    RoomName1 = "B1",
+                    RoomName2 = "B2",
+                    RoomName3 = "B3",
+                    RoomName4 = "B4"
+                }
+            };
+
+            Pod3Content.Content = new Pods
+            {
+                HostWindow = this,
+                DataContext = new PodsViewModel
+                {
+                    ShowerOrderHistory = settings?.Pod3ShowerOrder,
+                    DefaultShowerTime = settings?.DefaultShowerTime,
+                    PodLetter = 'C',
+                    PodName = "Charlie",
+                    RoomName1 = "C1",
+                    RoomName2 = "C2",
+                    RoomName3 = "C3",
+                    RoomName4 = "C4"
+                }
+            };
+
+            Pod4Content.Content = new Pods
+            {
+                HostWindow = this,
+                DataContext = new PodsViewModel
+                {
+                    ShowerOrderHistory = settings?.Pod4ShowerOrder,
+                    DefaultShowerTime = settings?.DefaultShowerTime,
+                    PodLetter = 'D',
+                    PodName = "Delta",
+                    RoomName1 = "D1",
+                    RoomName2 = "D2",
+                    RoomName3 = "D3",
+                    RoomName4 = "D4"
+                }
+            };
+
+            // The only pod with five rooms; RoomName5 and IsFiveRooms must be set together.
+            Pod5Content.Content = new Pods
+            {
+                HostWindow = this,
+                DataContext = new PodsViewModel
+                {
+                    ShowerOrderHistory = settings?.Pod5ShowerOrder,
+                    DefaultShowerTime = settings?.DefaultShowerTime,
+                    PodLetter = 'O',
+                    PodName = "Other",
+                    RoomName1 = "OBS",
+                    RoomName2 = "MP1",
+                    RoomName3 = "MP2",
+                    RoomName4 = "V41",
+                    RoomName5 = "HLD",
+                    IsFiveRooms = true,
+                }
+            };
+
+            // Apply configured hide/show for pods.
+            // 1 = hide pod on app startup if empty
+            // 2 = hide pod on app startup in all cases
+            if (MyViewModel?.HideOtherPod > 0)
+            {
+                // Mode 1 hides the Other pod only when its stored order is exactly an empty
+                // string; null settings or a null order leave it shown. Values above 2 change
+                // nothing.
+                if (MyViewModel?.HideOtherPod == 1)
+                {
+                    if (settings?.Pod5ShowerOrder == string.Empty)
+                        TogglePodVisibility('O');
+                }
+                if (MyViewModel?.HideOtherPod == 2)
+                {
+                    TogglePodVisibility('O');
+                }
+    
+            }
+        }
+
+        /// <summary>
+        /// Toggles window between maximized and restored states.
+        /// </summary>
+        /// <param name="sender">Maximize/restore button.</param>
+        private void MaximizeBtnClick(object? sender, RoutedEventArgs e)
+        {
+            if (sender is not Button btn)
                 return;
-        }
-        e.Handled = true;
-    }
 
-    public void ReloadKeyBindings()
-    {
-        if (DataContext is MainWindowViewModel vm)
-        {
-            vm.RefreshKeyBindingGlyphs();
-        }
-    }
+            SettingsBtn?.Flyout?.Hide();
 
-    // ── Number keypad clicks ──
+            if (btn.Content is not StackPanel panel)
+                return;
 
-    private void OnScaleNumClick(object? sender, RoutedEventArgs e)
-    {
-        // Keypad digits come from the button's string content; input is capped at 4 characters.
-        if (DataContext is MainWindowViewModel vm &&
-            sender is Button btn && btn.Content is string digit &&
-            vm.ShowerTimeInput.Length < 4)
-            vm.ShowerTimeInput += digit;
-    }
+            var textBlocks = panel.Children.OfType<TextBlock>().ToList();
+            var maxIcon = textBlocks.ElementAtOrDefault(0);
+            var restoreIcon = textBlocks.ElementAtOrDefault(1);
 
-    private void OnScaleNumBack(object? sender, RoutedEventArgs e)
-    {
-        if (DataContext is MainWindowViewModel vm && vm.ShowerTimeInput.Length > 0)
-            vm.ShowerTimeInput = vm.ShowerTimeInput[..^1];
-    }
-
-    // ── Modal Tab Focus Helpers ──
-
-    private void FocusWithinSettings(Control container, bool isBackward)
-    {
-        // Only controls tagged for this dialog, visible and enabled, join the cycle, in
-        // visual-tree order.
-        var focusable = container.GetVisualDescendants()
-            .OfType<Control>()
-            .Where(c => c.Tag as string == "SettingsFocus" && c.IsVisible && c.IsEnabled && (c is TextBox || c is Button || c is ToggleButton || c is ComboBox))
-            .ToList();
-
-        if (focusable.Count == 0) return;
-
-        var focusedElement = this.FocusManager?.GetFocusedElement();
-        int currentIndex = -1;
-
-        for (int i = 0; i < focusable.Count; i++)
-        {
-            var ctrl = focusable[i];
-            // A match also counts focus on a child of the control, such as the inner text of a
-            // ComboBox.
-            if (ctrl == focusedElement || ctrl.GetVisualDescendants().Contains(focusedElement as Visual))
+            // Each branch sets the icon text (first TextBlock) and the label (second TextBlock) to
+            // describe the next action. Corners are square while maximized and rounded to 10 when
+            // restored.
+            switch (WindowState)
             {
-                currentIndex = i;
-                break;
+                case WindowState.Maximized:
+                    if (maxIcon is not null) maxIcon.Text = "compress";
+                    if (restoreIcon is not null) restoreIcon.Text = "Maximize";
+                    WindowState = WindowState.Normal;
+                    ParentCont.CornerRadius = new CornerRadius(10);
+                    break;
+
+                default:
+                    if (maxIcon is not null) maxIcon.Text = "up-down-left-right";
+                    if (restoreIcon is not null) restoreIcon.Text = "Restore";
+                    WindowState = WindowState.Maximized;
+                    ParentCont.CornerRadius = new CornerRadius(0);
+                    break;
             }
         }
 
-        // When nothing in the list has focus, the index is -1: forward goes to the first control
-        // and backward to the last.
-        int nextIndex = isBackward
-            ? (currentIndex <= 0 ? focusable.Count - 1 : currentIndex - 1)
-            : (currentIndex >= focusable.Count - 1 ? 0 : currentIndex + 1);
-
-        focusable[nextIndex].Focus();
-    }
-
-    private void FocusWithinEditDialog(Control container, bool isBackward)
-    {
-        var focusable = container.GetVisualDescendants()
-            .OfType<Control>()
-            .Where(c => c.Tag as string == "EditDialogFocus" && c.IsVisible && c.IsEnabled && (c is TextBox || c is Button || c is ToggleButton))
-            .ToList();
-
-        if (focusable.Count == 0) return;
-
-        var focusedElement = this.FocusManager?.GetFocusedElement();
-        int currentIndex = -1;
-
-        for (int i = 0; i < focusable.Count; i++)
+        /// <summary>
+        /// Minimizes the main window.
+        /// </summary>
+        /// <param name="sender">Minimize button.</param>
+        private void MinimizeBtnClick(object? sender, RoutedEventArgs e)
         {
-            var ctrl = focusable[i];
-            if (ctrl == focusedElement || ctrl.GetVisualDescendants().Contains(focusedElement as Visual))
-            {
-                currentIndex = i;
-                break;
-            }
+            // Minimizing depends on AppMenuBtn having a Flyout; without one the click does
+            // nothing.
+            if (AppMenuBtn?.Flyout is not Flyout flyout)
+                return;
+
+            flyout.Hide();
+            WindowState = WindowState.Minimized;
         }
 
-        int nextIndex = isBackward
-            ? (currentIndex <= 0 ? focusable.Count - 1 : currentIndex - 1)
-            : (currentIndex >= focusable.Count - 1 ? 0 : currentIndex + 1);
-
-        focusable[nextIndex].Focus();
-    }
-
-    private void FocusWithinOverlay(Control container, bool isBackward)
-    {
-        var focusable = container.GetVisualDescendants()
-            .OfType<Control>()
-            .Where(c => c.Tag as string == "OverlayFocus" && c.IsVisible && c.IsEnabled && (c is TextBox || c is Button))
-            .ToList();
-
-        if (focusable.Count == 0) return;
-
-        var focusedElement = this.FocusManager?.GetFocusedElement();
-        int currentIndex = -1;
-
-        for (int i = 0; i < focusable.Count; i++)
+        /// <summary>
+        /// Closes the application, asking for confirmation if any pod is configured.
+        /// </summary>
+        /// <param name="sender">Close button.</param>
+        private async void NewCloseBtn_OnClick(object? sender, RoutedEventArgs e)
         {
-            var ctrl = focusable[i];
-            if (ctrl == focusedElement || ctrl.GetVisualDescendants().Contains(focusedElement as Visual))
+            try
             {
-                currentIndex = i;
-                break;
+                if (AppMenuBtn?.Flyout is not Flyout flyout)
+                    return;
+
+                flyout.Hide();
+
+                if (_vm is { CanCloseApp: false })
+                    return;
+
+                // Asks for confirmation only when a pod is configured; otherwise the app closes
+                // without prompting.
+                if (_vm is { IsAnyPodConfigured: true })
+                {
+                    var proceed = await ConfirmAsync(
+                        "Some Pods are configured or are in use. Do you still want to close app?",
+                        "Confirm Close App");
+
+                    if (!proceed) return;
+                }
+
+                // The content fades first, and the delay gives that fade time to play before the
+                // window is hidden and closed. Close() still runs the save in
+                // MainWindow_OnClosing.
+                MainContent.Opacity = 0;
+                await Task.Delay(1100);
+                Opacity = 0;
+                Close();
             }
+            catch {}
         }
-
-        int nextIndex = isBackward
-            ? (currentIndex <= 0 ? focusable.Count - 1 : currentIndex - 1)
-            : (currentIndex >= focusable.Count - 1 ? 0 : currentIndex + 1);
-
-        focusable[nextIndex].Focus();
-    }
-
-    private void FocusWithinBulkPopup(Control container, bool isBackward)
-    {
-        var focusable = container.GetVisualDescendants()
-            .OfType<Control>()
-            .Where(c => c.Tag as string == "BulkPopupFocus" && c.IsVisible && c.IsEnabled && (c is TextBox || c is Button))
-            .ToList();
-
-        if (focusable.Count == 0) return;
-
-        var focusedElement = this.FocusManager?.GetFocusedElement();
-        int currentIndex = -1;
-
-        for (int i = 0; i < focusable.Count; i++)
-        {
-            var ctrl = focusable[i];
-            if (ctrl == focusedElement || ctrl.GetVisualDescendants().Contains(focusedElement as Visual))
-            {
-                currentIndex = i;
-                break;
-            }
-        }
-
-        int nextIndex = isBackward
-            ? (currentIndex <= 0 ? focusable.Count - 1 : currentIndex - 1)
-            : (currentIndex >= focusable.Count - 1 ? 0 : currentIndex + 1);
-
-        focusable[nextIndex].Focus();
-    }
-
-    private void FocusWithinConfigAddInline(Control container, bool isBackward)
-    {
-        var focusable = container.GetVisualDescendants()
-            .OfType<Control>()
-            .Where(c => c.Tag as string == "ConfigAddInlineFocus" && c.IsVisible && c.IsEnabled && (c is Button || c is ToggleButton || c is TextBox))
-            .ToList();
-
-        if (focusable.Count == 0) return;
-
-        var focusedElement = this.FocusManager?.GetFocusedElement();
-        int currentIndex = -1;
-
-        for (int i = 0; i < focusable.Count; i++)
-        {
-            var ctrl = focusable[i];
-            if (ctrl == focusedElement || ctrl.GetVisualDescendants().Contains(focusedElement as Visual))
-            {
-                currentIndex = i;
-                break;
-            }
-        }
-
-        int nextIndex = isBackward
-            ? (currentIndex <= 0 ? focusable.Count - 1 : currentIndex - 1)
-            : (currentIndex >= focusable.Count - 1 ? 0 : currentIndex + 1);
-
-        focusable[nextIndex].Focus();
     }
 }
