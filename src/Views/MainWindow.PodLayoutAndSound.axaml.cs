@@ -35,15 +35,15 @@ public partial class MainWindow : Window
     /// </summary>
     private async Task ReorganizePodLayout(char podLetter)
     {
-        List<Grid> counts = PodContentGrid.Children
+        List<Grid> visiblePods = PodContentGrid.Children
             .OfType<Grid>()
             .Where(c => c.IsEnabled)
             .ToList();
         
 
-        if (counts.Count >= 1)
+        if (visiblePods.Count >= 1)
         {
-            _vm?.VisiblePodCount = counts.Count.ToString();
+            _vm?.VisiblePodCount = visiblePods.Count.ToString();
             isLayoutChanged = true;
 
             foreach (var child in PodContentGrid.Children)
@@ -79,24 +79,24 @@ public partial class MainWindow : Window
     /// <returns></returns>
     private async Task RefreshPodLayoutAsync()
     {
-        List<Grid> counts = PodContentGrid.Children
+        List<Grid> visiblePods = PodContentGrid.Children
         .OfType<Grid>()
         .Where(c => c.IsEnabled)
         .ToList();
 
-        _vm?.VisiblePodCount = counts.Count.ToString();
+        _vm?.VisiblePodCount = visiblePods.Count.ToString();
 
         PodContentGrid.ColumnDefinitions.Clear();
         PodContentGrid.RowDefinitions.Clear();
 
-        switch (counts.Count)
+        switch (visiblePods.Count)
         {
             case 1:
                 PodContentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 PodContentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-                counts[0].SetValue(Grid.ColumnProperty, 0);
-                counts[0].SetValue(Grid.RowProperty, 0);
+                visiblePods[0].SetValue(Grid.ColumnProperty, 0);
+                visiblePods[0].SetValue(Grid.RowProperty, 0);
 
                 break;
             case 2:
@@ -104,11 +104,11 @@ public partial class MainWindow : Window
                 PodContentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 PodContentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-                counts[0].SetValue(Grid.ColumnProperty, 0);
-                counts[0].SetValue(Grid.RowProperty, 0);
+                visiblePods[0].SetValue(Grid.ColumnProperty, 0);
+                visiblePods[0].SetValue(Grid.RowProperty, 0);
 
-                counts[1].SetValue(Grid.ColumnProperty, 1);
-                counts[1].SetValue(Grid.RowProperty, 0);
+                visiblePods[1].SetValue(Grid.ColumnProperty, 1);
+                visiblePods[1].SetValue(Grid.RowProperty, 0);
                 
 
                 break;
@@ -118,14 +118,14 @@ public partial class MainWindow : Window
                 PodContentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
                 PodContentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-                counts[0].SetValue(Grid.ColumnProperty, 0);
-                counts[0].SetValue(Grid.RowProperty, 0);
+                visiblePods[0].SetValue(Grid.ColumnProperty, 0);
+                visiblePods[0].SetValue(Grid.RowProperty, 0);
 
-                counts[1].SetValue(Grid.ColumnProperty, 1);
-                counts[1].SetValue(Grid.RowProperty, 0);
+                visiblePods[1].SetValue(Grid.ColumnProperty, 1);
+                visiblePods[1].SetValue(Grid.RowProperty, 0);
 
-                counts[2].SetValue(Grid.ColumnProperty, 2);
-                counts[2].SetValue(Grid.RowProperty, 0);
+                visiblePods[2].SetValue(Grid.ColumnProperty, 2);
+                visiblePods[2].SetValue(Grid.RowProperty, 0);
                 break;
             case 4:
                 PodContentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
@@ -133,17 +133,17 @@ public partial class MainWindow : Window
                 PodContentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                 PodContentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-                counts[0].SetValue(Grid.ColumnProperty, 0);
-                counts[0].SetValue(Grid.RowProperty, 0);
+                visiblePods[0].SetValue(Grid.ColumnProperty, 0);
+                visiblePods[0].SetValue(Grid.RowProperty, 0);
 
-                counts[1].SetValue(Grid.ColumnProperty, 1);
-                counts[1].SetValue(Grid.RowProperty, 0);
+                visiblePods[1].SetValue(Grid.ColumnProperty, 1);
+                visiblePods[1].SetValue(Grid.RowProperty, 0);
 
-                counts[2].SetValue(Grid.ColumnProperty, 0);
-                counts[2].SetValue(Grid.RowProperty, 1);
+                visiblePods[2].SetValue(Grid.ColumnProperty, 0);
+                visiblePods[2].SetValue(Grid.RowProperty, 1);
 
-                counts[3].SetValue(Grid.ColumnProperty, 1);
-                counts[3].SetValue(Grid.RowProperty, 1);
+                visiblePods[3].SetValue(Grid.ColumnProperty, 1);
+                visiblePods[3].SetValue(Grid.RowProperty, 1);
 
                 break;
             case 5:
@@ -153,28 +153,28 @@ public partial class MainWindow : Window
                 PodContentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
                 PodContentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-                counts[0].SetValue(Grid.ColumnProperty, 0);
-                counts[0].SetValue(Grid.RowProperty, 0);
-                counts[0].IsEnabled = true;
-                counts[0].IsHitTestVisible = true;
+                visiblePods[0].SetValue(Grid.ColumnProperty, 0);
+                visiblePods[0].SetValue(Grid.RowProperty, 0);
+                visiblePods[0].IsEnabled = true;
+                visiblePods[0].IsHitTestVisible = true;
 
-                counts[1].SetValue(Grid.ColumnProperty, 1);
-                counts[1].SetValue(Grid.RowProperty, 0);
-                counts[1].IsEnabled = true;
+                visiblePods[1].SetValue(Grid.ColumnProperty, 1);
+                visiblePods[1].SetValue(Grid.RowProperty, 0);
+                visiblePods[1].IsEnabled = true;
 
-                counts[2].SetValue(Grid.ColumnProperty, 0);
-                counts[2].SetValue(Grid.RowProperty, 1);
-                counts[2].IsEnabled = true;
+                visiblePods[2].SetValue(Grid.ColumnProperty, 0);
+                visiblePods[2].SetValue(Grid.RowProperty, 1);
+                visiblePods[2].IsEnabled = true;
 
-                counts[3].SetValue(Grid.ColumnProperty, 1);
-                counts[3].SetValue(Grid.RowProperty, 1);
-                counts[3].IsEnabled = true;
+                visiblePods[3].SetValue(Grid.ColumnProperty, 1);
+                visiblePods[3].SetValue(Grid.RowProperty, 1);
+                visiblePods[3].IsEnabled = true;
 
-                counts[4].SetValue(Grid.ColumnProperty, 2);
-                counts[4].SetValue(Grid.RowProperty, 0);
-                counts[4].SetValue(Grid.RowSpanProperty, 2);
-                counts[4].IsEnabled = true;
-                counts[4].IsHitTestVisible = true;
+                visiblePods[4].SetValue(Grid.ColumnProperty, 2);
+                visiblePods[4].SetValue(Grid.RowProperty, 0);
+                visiblePods[4].SetValue(Grid.RowSpanProperty, 2);
+                visiblePods[4].IsEnabled = true;
+                visiblePods[4].IsHitTestVisible = true;
                 
 
                 break;

@@ -22,7 +22,7 @@ namespace ShowerManagerv3.Views;
 public partial class MainWindow : Window
 {
     // Async method to hide a pod by its letter.
-    private async void Pod_1_Visibility_Updated(char podLetter)
+    private async void HidePod(char podLetter)
     {
         try
         {
@@ -39,11 +39,7 @@ public partial class MainWindow : Window
                 return;
             }
 
-            var viewModel = _vm;
-            if (viewModel != null)
-            {
-                viewModel.VisiblePodCount = visiblePods.Count.ToString();
-            }
+            _vm?.VisiblePodCount = visiblePods.Count.ToString();
 
             // Mark that the layout has been changed.
             isLayoutChanged = true;
@@ -55,7 +51,7 @@ public partial class MainWindow : Window
                 // fewer children throws, and the catch below ends the whole update.
                 if (podGrid.Children[1] is not ContentControl contentControl) continue;
                 if (contentControl.Content is not Pods podContent) continue;
-                var viewModel1 = podContent.DataContext as PodsViewModel;
+                var podViewModel = podContent.DataContext as PodsViewModel;
 
                 // Clear the visual grid attached properties, to avoid weird flipflops.
                 podGrid.ClearValue(Grid.ColumnProperty);
@@ -64,7 +60,7 @@ public partial class MainWindow : Window
 
                 // Only the pod whose letter matches is hidden, and only while its timer is not
                 // running; a pod with a running timer stays visible without a warning.
-                if (podLetter == viewModel1!.PodLetter)
+                if (podLetter == podViewModel!.PodLetter)
                 {
                     var timer = podContent.ShowerTimer;
                     if (timer?.IsEnabled != true)
@@ -105,11 +101,7 @@ public partial class MainWindow : Window
             }
 
             // Update VisiblePodCount
-            var viewModel = _vm;
-            if (viewModel != null)
-            {
-                viewModel.VisiblePodCount = visiblePods.Count.ToString();
-            }
+            _vm?.VisiblePodCount = visiblePods.Count.ToString();
 
             // Mark layout changed
             isLayoutChanged = true;
@@ -132,9 +124,9 @@ public partial class MainWindow : Window
                 podGrid.ClearValue(Grid.RowProperty);
                 podGrid.ClearValue(Grid.RowSpanProperty);
 
-                // The char from the Tag widens to int, so a Tag of "B" matches the pod whose
-                // letter is 'B'; a null or empty Tag matches no pod.
-                if (podLetter == (int?)targetPod)
+                // A Tag of "B" matches the pod whose letter is 'B'; a null or empty Tag matches no
+                // pod.
+                if (podLetter == targetPod)
                 {
                     var timer = podContent.ShowerTimer;
                     if (timer?.IsEnabled == true)
@@ -189,8 +181,9 @@ public partial class MainWindow : Window
     }
 
 
-    // Async method called on window Opened.
-    private async Task LoadSettingsOnWindowOpened()
+    // Writes each pod's shower order to the shared settings and saves them; called when the
+    // window opens and when it closes.
+    private async Task SaveShowerOrdersAsync()
     {
         var userSettings = _vm?._settings.Current;
         var sharedSettings = _vm?._settings.Shared;

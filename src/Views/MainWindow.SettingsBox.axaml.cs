@@ -27,10 +27,10 @@ public partial class MainWindow : Window
     /// </summary>
     private void InitializeSettingsBox()
     {
-        VolumeSlider.Template = new FuncControlTemplate<Slider>((_, scope) => XamlClosure_3.Build_6(scope));
+        VolumeSlider.Template = new FuncControlTemplate<Slider>((_, scope) => SettingsBoxTemplates.BuildVolumeSlider(scope));
 
         var root = new RootObjectProvider(this);
-        MainThemesItemsControl.ItemTemplate = new FuncDataTemplate<ThemeItem>((_, _) => (Control)XamlClosure_3.Build_18(root));
+        MainThemesItemsControl.ItemTemplate = new FuncDataTemplate<ThemeItem>((_, _) => (Control)SettingsBoxTemplates.BuildMainThemeButton(root));
         MainThemesItemsControl.ItemsSource = ThemeCatalog.CreateMainThemesCollection();
         CustomThemesItemsControl.ItemsSource = ThemeCatalog.CreateCustomThemesCollection();
 
@@ -74,7 +74,7 @@ public partial class MainWindow : Window
     /// <summary>
     /// Hides the pod; the last shown pod and a pod whose timer runs stay.
     /// </summary>
-    public void TogglePodVisibility(char podLetter) => Pod_1_Visibility_Updated(podLetter);
+    public void TogglePodVisibility(char podLetter) => HidePod(podLetter);
 
     /// <summary>
     /// After a visibility change the shown pods are re-laid; the re-lay itself comes back here,
@@ -140,7 +140,7 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Hands this window to the theme buttons that XamlClosure_3 builds, as their root object.
+    /// Hands this window to the theme buttons that SettingsBoxTemplates builds, as their root object.
     /// </summary>
     private sealed class RootObjectProvider(MainWindow window) : IServiceProvider, IRootObjectProvider
     {

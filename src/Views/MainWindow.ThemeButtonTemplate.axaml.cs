@@ -9,7 +9,7 @@ namespace ShowerManagerv3.Views;
 
 public partial class MainWindow : Window
 {
-    private static partial class XamlClosure_3
+    private static partial class SettingsBoxTemplates
     {
         public static object Build_14(IServiceProvider serviceProvider)
         {
@@ -41,7 +41,7 @@ public partial class MainWindow : Window
             return textBlock;
         }
 
-        public static object Build_18(IServiceProvider serviceProvider)
+        public static object BuildMainThemeButton(IServiceProvider serviceProvider)
         {
             return BuildThemeButton(serviceProvider);
         }

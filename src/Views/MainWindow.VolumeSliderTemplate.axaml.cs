@@ -17,9 +17,9 @@ namespace ShowerManagerv3.Views;
 
 public partial class MainWindow : Window
 {
-    private static partial class XamlClosure_3
+    private static partial class SettingsBoxTemplates
     {
-        public static Control Build_6(INameScope nameScope)
+        public static Control BuildVolumeSlider(INameScope nameScope)
         {
             // A fully transparent brush, unlike no brush, lets presses anywhere in the grid reach
             // the slider instead of falling through.
@@ -56,7 +56,7 @@ public partial class MainWindow : Window
             };
             AddAccentStyles<RepeatButton>(decreaseButton);
             // Each call builds a new bar, so every button gets its own visual.
-            decreaseButton.Template = new FuncControlTemplate<RepeatButton>((_, _) => Build_7());
+            decreaseButton.Template = new FuncControlTemplate<RepeatButton>((_, _) => BuildDecreaseBar());
             track.DecreaseButton = decreaseButton;
 
             // The grey remainder uses a fixed colour and takes no accent styles.
@@ -65,7 +65,7 @@ public partial class MainWindow : Window
                 IsHitTestVisible = false,
                 Focusable = false,
                 Background = new ImmutableSolidColorBrush(0xFF404040u),
-                Template = new FuncControlTemplate<RepeatButton>((_, _) => Build_8())
+                Template = new FuncControlTemplate<RepeatButton>((_, _) => BuildIncreaseBar())
             };
             track.IncreaseButton = increaseButton;
 
@@ -75,23 +75,23 @@ public partial class MainWindow : Window
                 Height = 28
             };
             AddAccentStyles<Thumb>(thumb);
-            thumb.Template = new FuncControlTemplate<Thumb>((_, _) => Build_9());
+            thumb.Template = new FuncControlTemplate<Thumb>((_, _) => BuildThumb());
             track.Thumb = thumb;
 
             return grid;
         }
 
-        public static Control Build_7()
+        public static Control BuildDecreaseBar()
         {
             return BuildTrackBar();
         }
 
-        public static Control Build_8()
+        public static Control BuildIncreaseBar()
         {
             return BuildTrackBar();
         }
 
-        public static Control Build_9()
+        public static Control BuildThumb()
         {
             // A radius of 14 is half the 28-unit thumb, which makes it round.
             var border = new Border

@@ -106,7 +106,7 @@ namespace ShowerManagerv3.Views
             Opened += async (_, e) =>
             {
                 LoadPodContent();
-                await LoadSettingsOnWindowOpened();
+                await SaveShowerOrdersAsync();
                 await MainWindow_Opened(this, e);
             };
             SizeChanged += (_, _) => ResizePods();
@@ -219,7 +219,7 @@ namespace ShowerManagerv3.Views
             var s = _vm?._settings.Current;
             if (s is null) return;
             // Writes the pods' orders beside the user settings, then saves both.
-            await LoadSettingsOnWindowOpened();
+            await SaveShowerOrdersAsync();
         }
 
         private static bool IsRunningFromRider()
@@ -231,10 +231,10 @@ namespace ShowerManagerv3.Views
             // 2. Check for Rider/JetBrains environment variables
             // These are set by the Rider backend/unit test runner
             string? riderPath = Environment.GetEnvironmentVariable("IDEA_INITIAL_DIRECTORY");
-            string? vshost = Environment.GetEnvironmentVariable("RIDER_INSTRUMENTATION_RESULTS_PATH");
+            string? riderResultsPath = Environment.GetEnvironmentVariable("RIDER_INSTRUMENTATION_RESULTS_PATH");
 
             // Either Rider variable being non-empty counts as running from the IDE.
-            return !string.IsNullOrEmpty(riderPath) || !string.IsNullOrEmpty(vshost);
+            return !string.IsNullOrEmpty(riderPath) || !string.IsNullOrEmpty(riderResultsPath);
         }
 
         private async Task CheckForAppUpdates()
