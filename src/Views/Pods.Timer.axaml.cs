@@ -25,16 +25,15 @@ public partial class Pods : UserControl, INotifyPropertyChanged
     /// Returns the position in _showerOrder of the room x, or -1 if x is not in the order. The loop
     /// bound assumes _hasShowered is no longer than _showerOrder.
     /// </summary>
-    private int IsNext(int x)
+    private int GetPositionInOrder(int x)
     {
-        var result = -1;
         for (var i = 0; i < _hasShowered.Length; i++)
         {
             if (_showerOrder[i] != x) continue;
             return i;
         }
 
-        return result;
+        return -1;
     }
 
     /// <summary>
@@ -43,14 +42,13 @@ public partial class Pods : UserControl, INotifyPropertyChanged
     /// </summary>
     private int GetPrevious(int x)
     {
-        var result = -1;
         for (var i = _showerOrder.Length - 1; i >= 0 ; i--)
         {
             if (_showerOrder[i] != x) continue;
             return i - 1;
         }
 
-        return result;
+        return -1;
     }
 
     private void OpenSettingsBtn_OnClick(object sender, RoutedEventArgs e)
@@ -69,7 +67,7 @@ public partial class Pods : UserControl, INotifyPropertyChanged
                 ? int.TryParse(menuItem.CommandParameter?.ToString(), out var commandId2) ? commandId2 : 0
                 : 0;
 
-        if (PodSettingsBtn.Flyout is Flyout { IsOpen: true } flyout1) flyout1.Hide();
+        if (PodSettingsBtn.Flyout is Flyout { IsOpen: true } flyout) flyout.Hide();
 
         PodStats.SelectedIndex = result;
         InfoSplitView.IsPaneOpen = !InfoSplitView.IsPaneOpen;
@@ -156,11 +154,11 @@ public partial class Pods : UserControl, INotifyPropertyChanged
         // arc.
         var sweepAngle = percentage * 3.6;
 
-        var remainingTimeAdditive = (_endTime - DateTime.Now).ToString(@"mm\:ss");
+        var remainingTimeText = (_endTime - DateTime.Now).ToString(@"mm\:ss");
         // The start is moved back one second before subtracting, so the elapsed text reads 00:01
         // during the first second rather than 00:00.
         var elapsedTime = DateTime.Now - _startTime.AddSeconds(-1);
-        var elapsedTimeTimeAdditive = elapsedTime.ToString(@"mm\:ss");
+        var elapsedTimeText = elapsedTime.ToString(@"mm\:ss");
 
 
         // The cases are tested top to bottom and only one fires per tick. Each warning case also
@@ -259,13 +257,13 @@ public partial class Pods : UserControl, INotifyPropertyChanged
         }
         else if (floorPercentage <= 100)
         {
-            UpdateElapsedAndRemainingTimeBindings(_currentRoom + 1, elapsedTimeTimeAdditive, remainingTimeAdditive);
+            UpdateElapsedAndRemainingTimeBindings(_currentRoom + 1, elapsedTimeText, remainingTimeText);
             ProgressCircleForeground.SweepAngle = sweepAngle;
             PercentageText.Text = $"{floorPercentage}%";
         }
         else
         {
-            UpdateElapsedTimeBindings(_currentRoom + 1, elapsedTimeTimeAdditive);
+            UpdateElapsedTimeBindings(_currentRoom + 1, elapsedTimeText);
         }
     }
 
@@ -274,30 +272,30 @@ public partial class Pods : UserControl, INotifyPropertyChanged
         if (ViewModel is null)
             return;
 
-        // The value is whole minutes of elapsed time, despite the variable name. The chart is only
-        // reassigned when the minute changes, which avoids raising a change every tick.
-        var second = (int)elapsedTime.TotalMinutes;
+        // The value is whole minutes of elapsed time. The chart is only reassigned when the minute
+        // changes, which avoids raising a change every tick.
+        var minutes = (int)elapsedTime.TotalMinutes;
         // Only room indexes 0 to 4 have a chart series, so any other index updates nothing.
         switch (_currentRoom)
         {
-            case 0 when ViewModel.ChartTime1[0] != second:
-                ViewModel.ChartTime1 = [second];
+            case 0 when ViewModel.ChartTime1[0] != minutes:
+                ViewModel.ChartTime1 = [minutes];
                 break;
 
-            case 1 when ViewModel.ChartTime2[0] != second:
-                ViewModel.ChartTime2 = [second];
+            case 1 when ViewModel.ChartTime2[0] != minutes:
+                ViewModel.ChartTime2 = [minutes];
                 break;
 
-            case 2 when ViewModel.ChartTime3[0] != second:
-                ViewModel.ChartTime3 = [second];
+            case 2 when ViewModel.ChartTime3[0] != minutes:
+                ViewModel.ChartTime3 = [minutes];
                 break;
 
-            case 3 when ViewModel.ChartTime4[0] != second:
-                ViewModel.ChartTime4 = [second];
+            case 3 when ViewModel.ChartTime4[0] != minutes:
+                ViewModel.ChartTime4 = [minutes];
                 break;
 
-            case 4 when ViewModel.ChartTime5[0] != second:
-                ViewModel.ChartTime5 = [second];
+            case 4 when ViewModel.ChartTime5[0] != minutes:
+                ViewModel.ChartTime5 = [minutes];
                 break;
         }
     }
@@ -635,15 +633,15 @@ public partial class Pods : UserControl, INotifyPropertyChanged
         UpdateEndTimeBindings(_currentRoom + 1, time.ToString("hh:mm"));
 
         /* Remove 'Showering' class on current room */
-        if (RoomGridContainer.Children[_currentRoom] is Grid temp)
+        if (RoomGridContainer.Children[_currentRoom] is Grid currentGrid)
         {
-            temp.Classes.Clear();
-            temp.Classes.Add("RoomGrid");
-            temp.Classes.Add("Showered");
+            currentGrid.Classes.Clear();
+            currentGrid.Classes.Add("RoomGrid");
+            currentGrid.Classes.Add("Showered");
         }
 
         /* Get next room */
-        var next = IsNext(_currentRoom);
+        var next = GetPositionInOrder(_currentRoom);
 
         /* If no rooms left */
         if (next == -1)
@@ -692,9 +690,9 @@ public partial class Pods : UserControl, INotifyPropertyChanged
 
         ClearCurrentTextBindings();        
         /* Set the room style to showering */
-        if (RoomGridContainer.Children[roomId] is Grid temp2)
+        if (RoomGridContainer.Children[roomId] is Grid nextGrid)
         {
-            temp2.Classes.Add("Showering");
+            nextGrid.Classes.Add("Showering");
         }
     }
 
@@ -712,9 +710,9 @@ public partial class Pods : UserControl, INotifyPropertyChanged
     {
         foreach (var grid in RoomGridContainer.Children)
         {
-            if (grid is Grid grid1)
+            if (grid is Grid roomGrid)
             {
-                grid1.Classes.Remove("Showering");
+                roomGrid.Classes.Remove("Showering");
             }
         }
     }
@@ -824,9 +822,9 @@ public partial class Pods : UserControl, INotifyPropertyChanged
     private void StopWarningTimerBtn_OnClick(object sender, RoutedEventArgs e)
     {
         // The warning number comes from CommandParameter and is used only when it is an int.
-        if (sender is not Button { CommandParameter: int pagesView }) return;
+        if (sender is not Button { CommandParameter: int warning }) return;
 
-        StopWarningTimer(pagesView);
+        StopWarningTimer(warning);
     }
 
     private void SettingsResetBtn_OnClick(object? sender, RoutedEventArgs e)
@@ -844,12 +842,12 @@ public partial class Pods : UserControl, INotifyPropertyChanged
 
     private void PodHideBtn_OnClick(object? sender, RoutedEventArgs e)
     {
-        if (PodSettingsBtn.Flyout is Flyout flyout1) flyout1.Hide();
+        if (PodSettingsBtn.Flyout is Flyout flyout) flyout.Hide();
 
     if (Application.Current!.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop
-        && desktop.MainWindow is MainWindow window1)
+        && desktop.MainWindow is MainWindow window)
     {
-        window1.TogglePodVisibility(ViewModel!.PodLetter);
+        window.TogglePodVisibility(ViewModel!.PodLetter);
     }
     }
 }

@@ -309,7 +309,7 @@ public partial class Pods : UserControl, INotifyPropertyChanged
         _hasShowered = [];
         // The view model keeps its own reference to the order array, so it is cleared separately
         // from the local field.
-        var vm1 = ViewModel; if (vm1 != null) vm1._showerOrder = [];
+        ViewModel?._showerOrder = [];
         PodSaveBtn.IsEnabled = false;
         PodResetBtn.IsEnabled = false;
         ViewModel.IsPodConfigured = false;
@@ -374,10 +374,7 @@ public partial class Pods : UserControl, INotifyPropertyChanged
             if (grid.Children[0] is not ToggleButton { Tag: var tag })
                 continue;
 
-            int iVal;
-            if (tag is int)
-                iVal = (int)tag;
-            else
+            if (tag is not int clickPosition)
             {
                 // A room with no int Tag was never selected, so it is dimmed here and takes no
                 // place in the order arrays.
@@ -389,8 +386,8 @@ public partial class Pods : UserControl, INotifyPropertyChanged
             // The Tag is the click position and i is the room's slot in the container. With rooms
             // 2 then 0 chosen, _showerOrder = [2, 0], and each room's time is stored at its click
             // position.
-            _showerOrder[iVal] = i;
-            _showerTimes[iVal] = showerTimes[i];
+            _showerOrder[clickPosition] = i;
+            _showerTimes[clickPosition] = showerTimes[i];
             
         }
 
