@@ -117,8 +117,7 @@ namespace ShowerManagerv3
                     // otherwise fall back to the screen the window actually opened on.
                     if (settings.WindowX.HasValue && settings.WindowY.HasValue)
                     {
-                        var savedScreens = win.Screens;
-                        bool fits = savedScreens.All.Any(s =>
+                        bool fits = win.Screens.All.Any(s =>
                             win.Screens.All.Contains(s) &&   // screen is currently attached
                             settings.WindowX.Value >= s.WorkingArea.X &&
                             settings.WindowY.Value >= s.WorkingArea.Y &&

@@ -1,8 +1,0 @@
-using System.ComponentModel;
-using Avalonia.Controls;
-
-namespace ShowerManagerv3.Views;
-
-public partial class Pods : UserControl, INotifyPropertyChanged
-{
-}
